@@ -38,6 +38,15 @@ internal partial class MainClass {
 		return list[key];
 	}
 	#endregion
+	#region 例外処理
+
+	/// <summary>
+	/// 処理されなかった例外の内容をメッセージボックスで表示する
+	/// </summary>
+	private static void HandleException(object sender, UnhandledExceptionEventArgs e) {
+		System.Windows.Forms.MessageBox.Show(e.ExceptionObject.ToString());
+	}
+	#endregion
 
 	#region 初期化
 
