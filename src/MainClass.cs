@@ -110,19 +110,18 @@ internal partial class MainClass {
 		ScriptEngine.SetMessageNotifierName("Produire.CoreLibrary.WinFormMessageNotifier, Produire.WinControl, Version=1.0.0.0, Culture=neutral, PublicKeyToken=cdfd51753ea89a11");
 		//スクリプトエンジンに渡す情報
 		se = new ScriptEngine();
-		var se2 = se;
 		//アプリケーション引数セット
-		se2.ApplicationArguments = args;
+		se.ApplicationArguments = args;
 		//Invokeするコントロールセット
-		se2.SetInvokeControl();
+		se.SetInvokeControl();
 		//スクリプトエンジンにアセンブリテーブルと、基礎AssemblyLoaderを登録する
-		se2.LoadAppResource("Dropboxのサムネイルを修復.PApplication");
+		se.LoadAppResource("Dropboxのサムネイルを修復.PApplication");
 
 		//rdrxからスクリプトファイルを読み込み
 		var f = ProduireFile.Load(asm, "Dropboxのサムネイルを修復", "Dropboxのサムネイルを修復.rdrx");
 		// If the script cannot be loaded, the program exits without running anything.
 		if (f != null) {
-			se2.Run(f, pm);
+			se.Run(f, pm);
 		}
 	}
 	#endregion
