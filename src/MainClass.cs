@@ -27,10 +27,10 @@ internal partial class MainClass {
 			list[key] = null;
 			//リソースから探す
 			try {
-				var asm2 = System.Reflection.Assembly.Load((byte[])rm.GetObject(key));
+				var asm = System.Reflection.Assembly.Load((byte[])rm.GetObject(key));
 				// Stored under the loaded assembly's FullName, which can differ from the requested
 				// key; in that case list[key] stays null.
-				list[asm2.FullName] = asm2;
+				list[asm.FullName] = asm;
 			}
 			catch { }
 		}
